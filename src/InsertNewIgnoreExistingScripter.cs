@@ -1,0 +1,137 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using System.Text;
+
+namespace SqlScripDBLogic
+{
+    /// <summary>
+    /// Represents the data scripter which will insert a new rows and ignore the existing
+    /// </summary>
+    public class InsertNewIgnoreExistingScripter : DataScripter
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="InsertNewIgnoreExistingScripter"/> class.
+        /// </summary>
+        /// <param name="stream">The stream.</param>
+        /// <param name="table">The table.</param>
+        /// <param name="connectionString">The connection string.</param>
+        public InsertNewIgnoreExistingScripter(Stream stream, SQLTable table, string connectionString)
+            : base(stream, table, connectionString)
+        {
+            BeginScripting += new ScriptingEventHandler(this.InsertNewUpdateExistingScripter_BeginScripting);
+            EndScripting += new ScriptingEventHandler(this.InsertNewUpdateExistingScripter_EndScripting);
+        }
+
+        /// <summary>
+        /// Creates the SQL query.
+        /// </summary>
+        protected override string CreateQuery()
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (SQLColumn c in Table.Columns)
+            {
+                if (!c.IsComputed)
+                {
+                    if (sb.Length > 0) sb.Append(", ");
+                    if (c.IsBaseTypeNameContains("date") || c.IsBaseTypeNameContains("time"))
+                    {
+                        sb.AppendFormat("CAST([{0}] AS varbinary(MAX)) AS [{0}]", c.Name);
+                    }
+                    else
+                    {
+                        sb.AppendFormat("[{0}]", c.Name);
+                    }
+                }
+            }
+
+            if (sb.Length <= 0) return String.Empty;
+
+            return String.Format(
+@"USE [{0}]
+SELECT {1}
+	FROM {2};", Table.DatabaseName, sb, Table.FullName);
+        }
+
+        /// <summary>
+        /// Scripts the record.
+        /// </summary>
+        /// <param name="dataReader">The data reader.</param>
+        /// <param name="streamWriter">The stream writer.</param>
+        protected override void ScriptRecord(SqlDataReader dataReader, StreamWriter streamWriter)
+        {
+            StringBuilder sbExistVals = new StringBuilder();
+            foreach (var column in Table.PrimaryKeyColumns)
+            {
+                if (sbExistVals.Length > 0) sbExistVals.Append(", ");
+                sbExistVals.AppendFormat("[{0}]", column.Name);
+            }
+            StringBuilder sbExist = new StringBuilder();
+            foreach (var column in Table.PrimaryKeyColumns)
+            {
+                if (sbExist.Length > 0) sbExist.Append(" AND ");
+                sbExist.AppendFormat("[{0}] = {1}", column.Name, ValueToString(column, dataReader));
+            }
+
+            StringBuilder sbColumns = new StringBuilder();
+            StringBuilder sbValues = new StringBuilder();
+            foreach (var column in Table.InsertableColumns)
+            {
+                if (sbColumns.Length > 0) sbColumns.Append(", ");
+                if (sbValues.Length > 0) sbValues.Append(", ");
+                sbColumns.AppendFormat("[{0}]", column.Name);
+                sbValues.Append(ValueToString(column, dataReader));
+            }
+
+            streamWriter.Write(
+@"IF NOT EXISTS (SELECT {0} FROM {1} WHERE {2}) BEGIN
+	INSERT INTO {1}({3}) VALUES({4})
+END
+", sbExistVals, Table.FullName, sbExist, sbColumns, sbValues);
+        }
+
+        protected override void OnStart(object sender, SeparateStreamEventArgs e)
+        {
+            SeparateStream separateStream = sender as SeparateStream;
+            if (e.PartIndex > 0 && separateStream != null)
+            {
+                StreamWriter sw = new StreamWriter(separateStream.BaseStream) { AutoFlush = true };
+
+                sw.Write("USE [{0}]\r\n", Table.DatabaseName);
+                if (Table.HasIdentity)
+                {
+                    sw.Write("SET IDENTITY_INSERT {0} ON\r\nGO\r\n", Table.FullName);
+                }
+            }
+        }
+
+        protected override void OnEnd(object sender, SeparateStreamEventArgs e)
+        {
+            SeparateStream separateStream = sender as SeparateStream;
+            if (separateStream != null && Table.HasIdentity)
+            {
+                StreamWriter swm = new StreamWriter(separateStream.BaseStream) { AutoFlush = true };
+                swm.Write("SET IDENTITY_INSERT {0} OFF\r\nGO\r\n", Table.FullName);
+            }
+        }
+
+        private void InsertNewUpdateExistingScripter_EndScripting(object sender, ScriptingEventArgs e)
+        {
+            if (Table.HasIdentity)
+            {
+                e.StreamWriter.Write("SET IDENTITY_INSERT {0} OFF\r\nGO\r\n", Table.FullName);
+            }
+        }
+
+        private void InsertNewUpdateExistingScripter_BeginScripting(object sender, ScriptingEventArgs e)
+        {
+            if (Table.HasIdentity)
+            {
+                e.StreamWriter.Write(String.Format(@"
+SET IDENTITY_INSERT {0} ON
+GO
+", Table.FullName));
+            }
+        }
+    }
+}

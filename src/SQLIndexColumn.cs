@@ -1,0 +1,9 @@
+namespace SqlScripDBLogic
+{
+    public class SQLIndexColumn
+    {
+        public string Name { get; set; }
+
+        public bool IsDescending { get; set; }
+    }
+}
