@@ -1,0 +1,9 @@
+namespace SqlScripDBLogic.Beta
+{
+    public enum CsvSeparator
+    {
+        Quote,
+        Semicolon,
+        Tab
+    }
+}

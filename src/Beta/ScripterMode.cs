@@ -1,0 +1,7 @@
+namespace SqlScripDBLogic.Beta
+{
+    public enum ScripterMode
+    {
+        Csv
+    }
+}

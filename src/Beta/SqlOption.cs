@@ -1,0 +1,9 @@
+namespace SqlScripDBLogic.Beta
+{
+    /// <summary>
+    /// Represents the SQL script output options
+    /// </summary>
+    public class SqlOption
+    {
+    }
+}

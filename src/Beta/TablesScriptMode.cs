@@ -1,0 +1,10 @@
+namespace SqlScripDBLogic.Beta
+{
+    public enum TablesScriptMode
+    {
+        None,
+        Structure,
+        Data,
+        StructureAndData
+    }
+}

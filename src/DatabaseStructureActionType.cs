@@ -1,0 +1,16 @@
+using System;
+
+namespace SqlScripDBLogic
+{
+    /// <summary>
+    /// Represents the executing entities of a database to script
+    /// </summary>
+    [Flags]
+    public enum DatabaseStructureActionType
+    {
+        None = 0,
+        Triggers = 2,
+        StoredProcedures = 4,
+        Views = 4096
+    }
+}

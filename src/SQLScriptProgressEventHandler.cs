@@ -1,0 +1,4 @@
+namespace SqlScripDBLogic
+{
+    public delegate void SQLScriptProgressEventHandler(object sender, SQLScriptProgressEventArgs e);
+}

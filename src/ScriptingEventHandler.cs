@@ -1,0 +1,4 @@
+namespace SqlScripDBLogic
+{
+    public delegate void ScriptingEventHandler(object sender, ScriptingEventArgs e);
+}
