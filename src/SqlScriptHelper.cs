@@ -65,7 +65,7 @@ namespace SqlScripDBLogic
                 try
                 {
                     int curIndex = 0,
-                        totalIndex = 16;
+                        totalIndex = 17;
 
                     ShowProcess("Scripting database creation", ++curIndex, totalIndex);
                     ScriptDatabase(stream);
@@ -1113,7 +1113,7 @@ BEGIN
 	                LEFT JOIN sys.tables t ON fic.[object_id] = t.[object_id]
 	                LEFT JOIN sys.schemas sch ON t.[schema_id] = sch.[schema_id]
 	                LEFT JOIN sys.columns tc ON fic.[type_column_id] = tc.[column_id]
-	                LEFT JOIN sys.syslanguages l ON fic.[language_id] = l.[langid]
+	                LEFT JOIN sys.syslanguages l ON fic.[language_id] = l.[lcid]
 	                LEFT JOIN sys.fulltext_indexes fi ON fic.[object_id] = fi.[object_id]
 	                LEFT JOIN sys.indexes i ON fi.[unique_index_id] = i.[index_id] AND
 		                fi.[object_id] = i.[object_id]
@@ -1243,7 +1243,7 @@ BEGIN
                     JOIN sys.database_principals dpr ON dp.[grantee_principal_id] = dpr.[principal_id]
                     LEFT JOIN sys.objects so ON dp.[major_id] = so.[object_id]
                     LEFT JOIN sys.schemas sch ON so.[schema_id] = sch.[schema_id]
-                    WHERE OBJECTPROPERTY(OBJECT_ID(so.[name]),'IsMSShipped') = 0 AND
+                    WHERE OBJECTPROPERTY(so.[object_id],'IsMSShipped') = 0 AND
                     object_name(dp.major_id) NOT LIKE 'sp[_]%' AND
                     object_name(dp.major_id) NOT LIKE 'fn[_]%';");
 
