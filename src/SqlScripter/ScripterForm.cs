@@ -152,9 +152,11 @@ namespace SqlScripter {
             SelectedTables = cmdLineParser.Tables;
           TablesMode = cmdLineParser.TablesMode;
           SqlOutputFile = string.IsNullOrEmpty(cmdLineParser.OutputPath) ? @"C:\temp.sql" : cmdLineParser.OutputPath;
+          CsvOutputDirectory = cmdLineParser.OutputPath;
           Visible = !cmdLineParser.HideWindow;
           ExitWhenFinish = cmdLineParser.ExitWhenFinish;
 
+          RefreshDatabases();
           if (cmdLineParser.RunScripting)
             RunScripting();
         } else {
