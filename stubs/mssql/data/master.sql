@@ -1,6 +1,6 @@
 -- Stand-in for Microsoft SQL Server: the master database. sys.databases lists every database served;
 -- each data file adds its own row. A listed database without a data file is served empty.
-CREATE TABLE "sys.databases" (name nvarchar(128), database_id int, collation_name nvarchar(128), compatibility_level tinyint,
+CREATE TABLE "sys.databases" (name nvarchar(128) COLLATE NOCASE, database_id int, collation_name nvarchar(128), compatibility_level tinyint,
     is_fulltext_enabled bit, is_ansi_null_default_on bit, is_ansi_nulls_on bit, is_ansi_padding_on bit, is_ansi_warnings_on bit,
     is_arithabort_on bit, is_auto_close_on bit, is_auto_create_stats_on bit, is_auto_shrink_on bit, is_auto_update_stats_on bit,
     is_cursor_close_on_commit_on bit, is_local_cursor_default bit, is_concat_null_yields_null_on bit, is_numeric_roundabort_on bit,
