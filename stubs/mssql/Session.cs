@@ -136,7 +136,7 @@ public class Session
             Send(new Tokens().Error(4060, $"Cannot open database \"{database}\" requested by the login. The login failed.", 11).Done(0x02, 0, 0));
             return false;
         }
-        _database = _loginDatabase = database.Length > 0 ? _databases.Get(database) != null ? database : "master" : "master";
+        _database = _loginDatabase = database.Length > 0 ? database : "master";
         var tokens = new Tokens();
         tokens.EnvChange(1, _database, "master");
         tokens.EnvChangeBytes(7, Collation);
