@@ -268,11 +268,7 @@ public class Session
                 {
                     using var command = _databases.Get(_database).CreateCommand();
                     command.CommandText = SqlRewriter.Rewrite(sql);
-                    foreach (var parameter in parameters)
-                    {
-                        if (command.CommandText.Contains(parameter.ParameterName, StringComparison.OrdinalIgnoreCase))
-                            command.Parameters.Add(parameter);
-                    }
+                    command.Parameters.AddRange(parameters);
                     var declared = DeclaredTypes(_databases.Get(_database), command.CommandText);
                     using var reader = command.ExecuteReader();
                     int result = 0;

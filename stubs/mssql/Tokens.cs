@@ -221,7 +221,7 @@ public class Column
         Precision = arguments.Length > 0 && byte.TryParse(arguments[0], out var p) ? p : (byte)18;
         Scale = arguments.Length > 1 && byte.TryParse(arguments[1], out var s) ? s : (byte)(baseType == "money" ? 4 : 0);
         int longest = present.Select(v => v is byte[] b ? b.Length : Convert.ToString(v, CultureInfo.InvariantCulture).Length * 2).DefaultIfEmpty(0).Max();
-        Max = type.Contains("max") || baseType is "ntext" or "text" or "xml" or "image" || longest > 8000;
+        Max = baseType is "ntext" or "text" or "xml" or "image" || longest > 8000;
     }
 
     public string Name { get; }
