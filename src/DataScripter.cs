@@ -130,11 +130,17 @@ namespace SqlScripDBLogic
 
             if (value is DateTime)
             {
-                string date = ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.FFF", CultureInfo.InvariantCulture);
+                string date = ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
                 return plain ? date : String.Format("N'{0}'", date);
             }
 
-            if (value is string || value is Guid)
+            if (value is DateTimeOffset)
+            {
+                string date = ((DateTimeOffset)value).ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF zzz", CultureInfo.InvariantCulture);
+                return plain ? date : String.Format("N'{0}'", date);
+            }
+
+            if (value is string || value is Guid || value is TimeSpan)
             {
                 string text = Convert.ToString(value, CultureInfo.InvariantCulture);
                 return plain ? text : String.Format("N'{0}'", text.Replace("'", "''"));

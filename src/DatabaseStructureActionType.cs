@@ -10,7 +10,8 @@ namespace SqlScripDBLogic
     {
         None = 0,
         Triggers = 2,
-        StoredProcedures = 4,
+        Functions = 4,
+        StoredProcedures = 64,
         Views = 4096
     }
 }

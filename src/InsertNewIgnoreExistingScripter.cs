@@ -83,6 +83,13 @@ SELECT {1}
                 sbValues.Append(ValueToString(column, dataReader));
             }
 
+            if (sbExist.Length == 0)
+            {
+                //without a primary key no row can be found as existing: the row is inserted
+                streamWriter.Write("INSERT INTO {0}({1}) VALUES({2})\r\n", Table.FullName, sbColumns, sbValues);
+                return;
+            }
+
             streamWriter.Write(
 @"IF NOT EXISTS (SELECT {0} FROM {1} WHERE {2}) BEGIN
 	INSERT INTO {1}({3}) VALUES({4})

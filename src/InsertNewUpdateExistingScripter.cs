@@ -90,13 +90,25 @@ SELECT {1}
                 sbUpdate.AppendFormat("[{0}] = {1}", column.Name, ValueToString(column, dataReader));
             }
 
+            if (sbExist.Length == 0)
+            {
+                //without a primary key no row can be found as existing: the row is inserted
+                streamWriter.Write("INSERT INTO {0}({1}) VALUES({2})\r\n", Table.FullName, sbInsertCols, sbInsertVals);
+                return;
+            }
+
             streamWriter.Write(
 @"IF NOT EXISTS (SELECT {0} FROM {1} WHERE {2})
 	INSERT INTO {1}({3}) VALUES({4})
-ELSE
-	UPDATE {1} SET {5} WHERE {2}
 "
-                , sbExistVals, Table.FullName, sbExist, sbInsertCols, sbInsertVals, sbUpdate);
+                , sbExistVals, Table.FullName, sbExist, sbInsertCols, sbInsertVals);
+            //a row of only key, identity or computed columns has nothing to update
+            if (sbUpdate.Length > 0)
+                streamWriter.Write(
+@"ELSE
+	UPDATE {0} SET {1} WHERE {2}
+"
+                    , Table.FullName, sbUpdate, sbExist);
         }
 
         protected override void OnStart(object sender, SeparateStreamEventArgs e)

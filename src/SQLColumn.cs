@@ -147,6 +147,7 @@ namespace SqlScripDBLogic
                         sb.AppendFormat("({0}, {1})", Precision, Scale);
                         break;
                     case "sql_variant":
+                        break;
                     case "varbinary":
                     case "varchar":
                     case "binary":

@@ -94,7 +94,9 @@ namespace SqlScripDBLogic
 
                 if (IgnoreDupKey)
                 {
-                    if (!sb.ToString().Contains("WITH"))
+                    if (FillFactor > 0 && FillFactor < 100)
+                        sb.Append(",");
+                    else
                         sb.Append("WITH");
                     sb.Append(" IGNORE_DUP_KEY");
                 }

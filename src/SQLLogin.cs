@@ -33,13 +33,14 @@ namespace SqlScripDBLogic
                 case "U"://windows logn
                     sb.AppendFormat(" FROM WINDOWS WITH DEFAULT_DATABASE = [{0}],  DEFAULT_LANGUAGE = [{1}]", DefaultDatabaseName, DefaultLanguageName);
                     break;
-                case "S"://sqlserver login
-                    sb.AppendFormat(" WITH PASSWORD = '', DEFAULT_DATABASE = [{0}],  DEFAULT_LANGUAGE = [{1}]", DefaultDatabaseName, DefaultLanguageName);
+                case "S"://sqlserver login, with a random password: the login's own is not scripted
+                    sb.AppendFormat(" WITH PASSWORD = '{2}', DEFAULT_DATABASE = [{0}],  DEFAULT_LANGUAGE = [{1}]", DefaultDatabaseName, DefaultLanguageName,
+                        Convert.ToBase64String(Guid.NewGuid().ToByteArray()));
                     break;
             }
 
             if (!String.IsNullOrEmpty(Credential))
-                sb.AppendFormat(" CREDENTIAL = [{0}]", Credential);
+                sb.AppendFormat(", CREDENTIAL = [{0}]", Credential);
 
             sb.Append("\r\nGO\r\n");
 

@@ -39,7 +39,9 @@ namespace SqlScripDBLogic
             if (!String.IsNullOrEmpty(ObjectName))
                 sb.AppendFormat(" ON [{0}].[{1}]", ObjectSchemaName, ObjectName);
 
-            sb.AppendFormat(" TO [{0}]", GranteePrincipalName);
+            sb.AppendFormat(" TO [{0}]", GranteePrincipalName.Replace("]", "]]"));
+            if (State.ToUpper() == "W")
+                sb.Append(" WITH GRANT OPTION");
 
 
             sb.Append("\r\nGO\r\n");

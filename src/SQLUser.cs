@@ -12,10 +12,10 @@ namespace SqlScripDBLogic
         {
             var sb = new StringBuilder("");
 
-            sb.AppendFormat("IF NOT EXISTS (SELECT * FROM sys.database_principals WHERE name = N'{0}')\r\n\t", UserName);
-            sb.AppendFormat("CREATE USER [{0}]", UserName);
+            sb.AppendFormat("IF NOT EXISTS (SELECT * FROM sys.database_principals WHERE name = N'{0}')\r\n\t", UserName.Replace("'", "''"));
+            sb.AppendFormat("CREATE USER [{0}]", UserName.Replace("]", "]]"));
             if (!string.IsNullOrEmpty(DefaultSchemaName))
-                sb.AppendFormat(" WITH DEFAULT_SCHEMA = [{0}]", DefaultSchemaName);
+                sb.AppendFormat(" WITH DEFAULT_SCHEMA = [{0}]", DefaultSchemaName.Replace("]", "]]"));
             sb.Append("\r\nGO\r\n");
 
             return sb.ToString();

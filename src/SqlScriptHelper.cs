@@ -511,7 +511,7 @@ GO
                     scriptFKSql.AppendFormat(" WHERE fk.parent_object_id IN ({0}) ", tablesIds);
                 }
 
-                scriptFKSql.Append(@"ORDER BY ParentTableName, RefTableName;");
+                scriptFKSql.Append(@"ORDER BY ParentTableName, RefTableName, Name, fkc.[constraint_column_id];");
 
 
 
@@ -628,7 +628,7 @@ GO
                     scriptExecSql.Append(@"o1.[type] = 'TF' OR o1.[type] = 'FN' OR o1.[type] = 'IF'");
                     whereContentAdded = true;
                 }
-                if (((int) structureActionType & 100) > 0)
+                if (((int) structureActionType & 64) > 0)
                 {
                     if(whereContentAdded)
                     {
@@ -656,7 +656,7 @@ GO
                     }
                     whereContentAdded = true;
                 }
-                if (((int) structureActionType & 4132) > 0)
+                if (((int) structureActionType & 4096) > 0)
                 {
                     if(whereContentAdded)
                     {
@@ -712,7 +712,8 @@ GO
                                         {
                                             var innerEntity = execEntities[innerIndex];
                                             if (dependsObject.Trim().ToLower() == string.Format("[{0}].[{1}]",
-                                                innerEntity.SchemaName, innerEntity.Name).ToLower())
+                                                innerEntity.SchemaName, innerEntity.Name).ToLower() &&
+                                                !DependsOn(innerEntity, execEntity, execEntities, new List<SQLExecEntity>()))
                                             {
                                                 needSwapping = true;
                                                 execEntities.RemoveAt(innerIndex);
@@ -742,9 +743,27 @@ GO
             }
         }
 
+        /// <summary>
+        /// Tells whether the entity depends on the other one, directly or through the entities it depends on.
+        /// </summary>
+        private static bool DependsOn(SQLExecEntity entity, SQLExecEntity other, List<SQLExecEntity> entities, List<SQLExecEntity> visited)
+        {
+            if (visited.Contains(entity)) return false;
+            visited.Add(entity);
+            foreach (var dependsObject in entity.DependsOnObjects)
+            {
+                var dependency = entities.Find(e => dependsObject.Trim().ToLower() ==
+                    string.Format("[{0}].[{1}]", e.SchemaName, e.Name).ToLower());
+                if (dependency == other || (dependency != null && DependsOn(dependency, other, entities, visited)))
+                    return true;
+            }
+            return false;
+        }
+
         public void ScriptDatabaseExecEntities(Stream stream, List<SQLTable> tables)
         {
-            ScriptDatabaseExecEntities(stream, tables, DatabaseStructureActionType.StoredProcedures | DatabaseStructureActionType.Triggers | DatabaseStructureActionType.Views);
+            ScriptDatabaseExecEntities(stream, tables, DatabaseStructureActionType.Functions | DatabaseStructureActionType.StoredProcedures |
+                DatabaseStructureActionType.Triggers | DatabaseStructureActionType.Views);
         }
 
         public void ScriptComputedColumns(Stream stream, List<SQLTable> tables)
@@ -1112,7 +1131,7 @@ BEGIN
 	                LEFT JOIN sys.columns c ON c.[column_id] = fic.[column_id] AND fic.object_id = c.object_id
 	                LEFT JOIN sys.tables t ON fic.[object_id] = t.[object_id]
 	                LEFT JOIN sys.schemas sch ON t.[schema_id] = sch.[schema_id]
-	                LEFT JOIN sys.columns tc ON fic.[type_column_id] = tc.[column_id]
+	                LEFT JOIN sys.columns tc ON fic.[type_column_id] = tc.[column_id] AND fic.[object_id] = tc.[object_id]
 	                LEFT JOIN sys.syslanguages l ON fic.[language_id] = l.[lcid]
 	                LEFT JOIN sys.fulltext_indexes fi ON fic.[object_id] = fi.[object_id]
 	                LEFT JOIN sys.indexes i ON fi.[unique_index_id] = i.[index_id] AND
@@ -1345,6 +1364,7 @@ BEGIN
                                         streamWriter.Write("({0}, {1})", reader["Precision"], reader["Scale"]);
                                         break;
                                     case "sql_variant":
+                                        break;
                                     case "varbinary":
                                     case "char":
                                     case "varchar":

@@ -72,7 +72,9 @@ SELECT {1}
                 sbUpdate.AppendFormat("[{0}] = {1}", column.Name, ValueToString(column, dataReader));
             }
 
-            streamWriter.Write("UPDATE {0} SET {1} WHERE {2}\r\nGO\r\n\r\n", Table.FullName, sbUpdate, sbWhere);
+            //a row is updated by its primary key, and only where it has other columns
+            if (sbWhere.Length > 0 && sbUpdate.Length > 0)
+                streamWriter.Write("UPDATE {0} SET {1} WHERE {2}\r\nGO\r\n\r\n", Table.FullName, sbUpdate, sbWhere);
         }
 
         protected override void OnStart(object sender, SeparateStreamEventArgs e)

@@ -17,7 +17,7 @@ CREATE TABLE "sys.indexes" (object_id int, index_id int, name nvarchar(128), typ
 CREATE TABLE "sys.index_columns" (object_id int, index_id int, index_column_id int, column_id int, key_ordinal tinyint, is_descending_key bit, is_included_column bit);
 CREATE TABLE "sys.xml_indexes" (object_id int, index_id int, name nvarchar(128), secondary_type char(1), using_xml_index_id int, is_padded bit, fill_factor tinyint, allow_page_locks bit, allow_row_locks bit);
 CREATE TABLE "sys.foreign_keys" (object_id int, name nvarchar(128), delete_referential_action_desc nvarchar(60), update_referential_action_desc nvarchar(60), is_not_for_replication bit, is_disabled bit, is_not_trusted bit, parent_object_id int);
-CREATE TABLE "sys.foreign_key_columns" (constraint_object_id int, parent_object_id int, parent_column_id int, referenced_object_id int, referenced_column_id int);
+CREATE TABLE "sys.foreign_key_columns" (constraint_object_id int, parent_object_id int, parent_column_id int, referenced_object_id int, referenced_column_id int, constraint_column_id int);
 CREATE TABLE "sys.sql_modules" (object_id int, definition ntext, uses_ansi_nulls bit, uses_quoted_identifier bit);
 CREATE TABLE "sys.sql_expression_dependencies" (referencing_id int, referenced_id int);
 CREATE TABLE "sys.triggers" (object_id int, name nvarchar(128), parent_class_desc nvarchar(60), parent_id int);

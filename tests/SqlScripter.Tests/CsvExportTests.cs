@@ -81,7 +81,7 @@ namespace SqlScripter.Tests
             using (var process = Process.Start(start))
                 Assert.True(process.WaitForExit(60000));
 
-            Assert.Equal(new[] { "dbo.Customers.csv", "sales.OrderLines.csv", "sales.Orders.csv", "sales.Shipments.csv" },
+            Assert.Equal(new[] { "dbo.Customers.csv", "dbo.ImportLog.csv", "sales.LineExchanges.csv", "sales.OrderLines.csv", "sales.Orders.csv", "sales.Shipments.csv" },
                 Directory.GetFiles(_folder).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
             Assert.Equal("1,1,1,2024-03-02 12:00:00,1.25,0x0A0B0C,0,9000000001\r\n2,2,1,,,,1,\r\n", Read("sales.Shipments.csv"));
         }

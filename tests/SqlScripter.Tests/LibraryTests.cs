@@ -42,6 +42,42 @@ namespace SqlScripter.Tests
         }
 
         [Fact]
+        public void TablesWithoutAPrimaryKeyOrWithOnlyKeyColumnsGetValidDataScripts()
+        {
+            Func<string, TableDataActionType, string> data = (table, mode) =>
+                Script((helper, stream) => helper.ScriptTable(stream, table, TableStructureActionType.None, mode)).Split(new[] { "\nGO\n" }, StringSplitOptions.None).Last();
+            string insert = "INSERT INTO [dbo].[ImportLog]([Id], [Imported], [Extension], [Content], [Value]) VALUES(1, CAST(0x0000B1630083D600 AS datetime), N'.txt', 0x48656C6C6F, N'first')\n";
+
+            Assert.StartsWith(insert, data("dbo.ImportLog", TableDataActionType.InsertNewIgnoreExisting));
+            Assert.StartsWith(insert, data("dbo.ImportLog", TableDataActionType.InsertNewUpdateExisting));
+            Assert.Equal("", data("dbo.ImportLog", TableDataActionType.Update).Trim());
+            Assert.Equal("IF NOT EXISTS (SELECT [OrderId], [LineNumber], [NewOrderId], [NewLineNumber] FROM [sales].[LineExchanges] " +
+                "WHERE [OrderId] = 2 AND [LineNumber] = 1 AND [NewOrderId] = 3 AND [NewLineNumber] = 1)\n" +
+                "\tINSERT INTO [sales].[LineExchanges]([OrderId], [LineNumber], [NewOrderId], [NewLineNumber]) VALUES(2, 1, 3, 1)\n",
+                data("sales.LineExchanges", TableDataActionType.InsertNewUpdateExisting));
+            Assert.Equal("", data("sales.LineExchanges", TableDataActionType.Update).Trim());
+        }
+
+        [Fact]
+        public void ExecEntitiesFollowTheirFlagsAndEndOnADependencyCycle()
+        {
+            string all = null;
+            var thread = new System.Threading.Thread(() => all = Script((helper, stream) => helper.ScriptDatabaseExecEntities(stream, null))) { IsBackground = true };
+            thread.Start();
+            bool ended = thread.Join(TimeSpan.FromSeconds(60));
+            if (!ended) thread.Abort();
+            Assert.True(ended, "scripting a dependency cycle never ends");
+            Assert.Contains("CREATE PROCEDURE [sales].[usp_CancelOrder]", all);
+            Assert.Contains("CREATE PROCEDURE [sales].[usp_ArchiveOrder]", all);
+            Assert.True(all.IndexOf("CREATE FUNCTION") < all.IndexOf("CREATE VIEW"));
+
+            string functions = Script((helper, stream) => helper.ScriptDatabaseExecEntities(stream, null, DatabaseStructureActionType.Functions));
+            Assert.Contains("CREATE FUNCTION [dbo].[fnOrderTotal]", functions);
+            Assert.DoesNotContain("CREATE PROCEDURE", functions);
+            Assert.DoesNotContain("CREATE VIEW", functions);
+        }
+
+        [Fact]
         public void ValuesBecomeSqlLiterals()
         {
             string shipments = Script((helper, stream) => helper.ScriptTable(stream, "sales.Shipments", TableStructureActionType.None, TableDataActionType.InsertOnly));
@@ -81,9 +117,9 @@ namespace SqlScripter.Tests
         {
             string script = Script((helper, stream) => helper.ScriptDatabaseData(stream));
 
-            foreach (string table in new[] { "[dbo].[Customers]", "[sales].[Orders]", "[sales].[OrderLines]", "[sales].[Shipments]" })
+            foreach (string table in new[] { "[dbo].[Customers]", "[dbo].[ImportLog]", "[sales].[LineExchanges]", "[sales].[Orders]", "[sales].[OrderLines]", "[sales].[Shipments]" })
                 Assert.Contains("INSERT INTO " + table + "(", script);
-            Assert.Equal(12, Regex.Matches(script, "INSERT INTO").Count);
+            Assert.Equal(15, Regex.Matches(script, "INSERT INTO").Count);
             Assert.DoesNotContain("CREATE TABLE", script);
         }
 
@@ -101,21 +137,29 @@ namespace SqlScripter.Tests
             {
                 "CREATE DATABASE [Shop] COLLATE SQL_Latin1_General_CP1_CI_AS",
                 "CREATE USER [app_user] WITH DEFAULT_SCHEMA = [sales]",
+                "WHERE name = N'o''brien')\n\tCREATE USER [o'brien] WITH DEFAULT_SCHEMA = [sales]",
                 "CREATE ROLE [app_readers] AUTHORIZATION [dbo]",
                 "EXEC sp_addrolemember N'app_readers', N'app_user'",
                 "CREATE SCHEMA [sales] AUTHORIZATION [dbo]",
                 "CREATE TYPE [dbo].[Phone] FROM nvarchar(20) NULL",
+                "CREATE TYPE [dbo].[AnyValue] FROM sql_variant NULL",
                 "CREATE TABLE [sales].[OrderLines]",
+                "\t[Value] [sql_variant] NULL\n)",
                 "INSERT INTO [sales].[Shipments]",
+                "ADD CONSTRAINT [FK_LineExchanges_NewOrderLines] \n\tFOREIGN KEY ([NewOrderId], [NewLineNumber])\n\tREFERENCES [sales].[OrderLines] ([OrderId], [LineNumber])\n",
+                "ADD CONSTRAINT [FK_LineExchanges_OrderLines] \n\tFOREIGN KEY ([OrderId], [LineNumber])\n\tREFERENCES [sales].[OrderLines] ([OrderId], [LineNumber])\n",
                 "FOREIGN KEY ([OrderId], [LineNumber])\n\tREFERENCES [sales].[OrderLines] ([OrderId], [LineNumber])\n\tON UPDATE NO ACTION\n\tON DELETE NO ACTION\n\tNOT FOR REPLICATION",
                 "CREATE FUNCTION [dbo].[fnOrderTotal]",
                 "CREATE VIEW [sales].[vOrderTotals]",
                 "CREATE PROCEDURE [sales].[usp_CustomerOrders]",
+                "CREATE PROCEDURE [sales].[usp_CancelOrder]",
                 "ALTER TABLE [sales].[OrderLines] ADD [Total] AS ([Quantity]*[Price])  PERSISTED",
                 "ALTER TABLE [sales].[OrderLines] ADD CONSTRAINT [PK_OrderLines] PRIMARY KEY CLUSTERED ([OrderId], [LineNumber])",
                 "CREATE FULLTEXT CATALOG [ShopCatalog] WITH ACCENT_SENSITIVITY = OFF AS DEFAULT AUTHORIZATION [dbo]",
                 "CREATE FULLTEXT INDEX ON [dbo].[Customers] ([Name] LANGUAGE N'English') KEY INDEX [PK_Customers] ON [ShopCatalog]",
+                "CREATE FULLTEXT INDEX ON [dbo].[ImportLog] ([Content] TYPE COLUMN [Extension] LANGUAGE N'English') KEY INDEX [UQ_ImportLog_Id] ON [ShopCatalog]",
                 "GRANT SELECT ON [sales].[vOrderTotals] TO [app_readers]",
+                "GRANT EXECUTE ON [sales].[usp_CustomerOrders] TO [app_user] WITH GRANT OPTION",
                 "ALTER TABLE [sales].[Orders] WITH CHECK ADD CONSTRAINT [CK_Orders_Status] CHECK",
                 "USING XML INDEX [PXML_Customers_Notes] FOR PATH",
                 "CREATE TRIGGER trgSchemaLog ON DATABASE"
@@ -129,6 +173,8 @@ namespace SqlScripter.Tests
             }
             Assert.Contains("CREATE NONCLUSTERED INDEX [IX_Orders_Customer_Date] ON [sales].[Orders]  ([CustomerId], [OrderDate] DESC) INCLUDE ([Status])", script);
             Assert.Contains("UNIQUE NONCLUSTERED ([Email])  WITH FILLFACTOR = 90", script);
+            Assert.Contains("CREATE UNIQUE NONCLUSTERED INDEX [UQ_ImportLog_Id] ON [dbo].[ImportLog]  ([Id])  WITH FILLFACTOR = 80, IGNORE_DUP_KEY\n", script);
+            Assert.Equal(5, Regex.Matches(script, "FOREIGN KEY").Count);
             Assert.True(script.IndexOf("CREATE TRIGGER [sales].[trOrders_Status]") > script.IndexOf("CREATE FUNCTION"));
 
             Assert.Equal(Enumerable.Range(1, progress.Count), progress.Select(p => p.CurrentIndex));

@@ -23,7 +23,7 @@ namespace SqlScripter.Tests
             var info = new SqlServerInfo { Server = _server.Server, UserName = StandIn.User, Password = StandIn.Password };
 
             Assert.Equal(new[] { "master", "model", "msdb", "Shop", "tempdb" }, SQL.GetDatabases(info));
-            Assert.Equal(new[] { "dbo.Customers", "sales.OrderLines", "sales.Orders", "sales.Shipments" }, SQL.GetDatabaseTables(info, "Shop"));
+            Assert.Equal(new[] { "dbo.Customers", "dbo.ImportLog", "sales.LineExchanges", "sales.OrderLines", "sales.Orders", "sales.Shipments" }, SQL.GetDatabaseTables(info, "Shop"));
             Assert.True(SQL.IsSystemDb("MSDB"));
             Assert.False(SQL.IsSystemDb("Shop"));
 
