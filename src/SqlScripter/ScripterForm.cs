@@ -54,6 +54,8 @@ namespace SqlScripter {
 
     private bool _selectAllTables;
 
+    private readonly object _pingLock = new object();
+
     public string AppTitle { get; private set; }
 
     public int FilePartSize {
@@ -167,8 +169,9 @@ namespace SqlScripter {
           TablesMode = Settings.TablesMode;
           SqlOutputFile = string.IsNullOrEmpty(Settings.OutputPath) ? @"C:\temp.sql" : Settings.OutputPath;
         }
-      } catch {
+      } catch (Exception ex) {
         SqlOutputFile = Environment.GetLogicalDrives()[0] + "temp.sql";
+        MessageBox.Show(ex.Message, AppTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
 
     }
@@ -286,9 +289,11 @@ namespace SqlScripter {
       //if it is a valid sql, let's populate dbs
       if (SQL.TestConnection(sqlServerInfo, ref msg, true)) {
         //but only make it the default one if it's empty
-        if (SqlInfo == null || string.IsNullOrEmpty(SqlInfo.Server)) {
-          SqlInfo = sqlServerInfo;
-          Invoke(new RefreshDatabasesDelegate(RefreshDatabases));
+        lock (_pingLock) {
+          if (SqlInfo == null || string.IsNullOrEmpty(SqlInfo.Server)) {
+            SqlInfo = sqlServerInfo;
+            Invoke(new RefreshDatabasesDelegate(RefreshDatabases));
+          }
         }
       }
     }
@@ -328,6 +333,7 @@ namespace SqlScripter {
       //but also uncheck any spare ones if it's not select all
       if (_selectAllTables) {
         _selectAllTables = false;
+        _selectedTables = SelectedTables; //kept checked by a later refresh
         return;
       }
 
@@ -339,8 +345,8 @@ namespace SqlScripter {
     }
 
     private void linkLblCSVOptions_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
-      var csvDialog = new CsvOptionsDialog(CsvOption);
-      csvDialog.ShowDialog();
+      using (var csvDialog = new CsvOptionsDialog(CsvOption))
+        csvDialog.ShowDialog();
     }
 
     private void bOpenFolderForCSV_Click(object sender, EventArgs e) {
@@ -381,10 +387,11 @@ namespace SqlScripter {
     }
 
     private void ConnectSQL() {
-      var sqlConnectForm = new SqlConnectDialog(SqlInfo);
-      if (sqlConnectForm.ShowDialog() == DialogResult.OK) {
-        SqlInfo = sqlConnectForm.SqlInfo;
-        RefreshDbList(true);
+      using (var sqlConnectForm = new SqlConnectDialog(SqlInfo)) {
+        if (sqlConnectForm.ShowDialog() == DialogResult.OK) {
+          SqlInfo = sqlConnectForm.SqlInfo;
+          RefreshDbList(true);
+        }
       }
     }
 

@@ -54,6 +54,7 @@ namespace SqlScripter.Tests
                 defaults.CsvOptions = new CsvOption { Separator = CsvSeparator.Tab, GenerateColumns = true };
                 defaults.TablesMode = TablesScriptMode.Data;
                 defaults.SaveSettings();
+                Assert.DoesNotContain("p=w", File.ReadAllText(defaults.FileName));
 
                 var loaded = new AppSettingsParser();
                 Assert.Equal("db,1433", loaded.ServerInfo.Server);

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using SqlScripDBLogic.Beta;
 
 namespace SqlScripter.BusinessLogic {
-  //the user's saved settings: one "name=value" line each, in the user's application data folder
+  //the user's saved settings: one "name=value" line each, in the user's application data folder;
+  //the password is encrypted for the user (a plain "Password" line of an older file is still read)
   public class AppSettingsParser : SettingsParser {
     public AppSettingsParser() {
       FileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SqlScripter", "settings.txt");
@@ -21,6 +24,9 @@ namespace SqlScripter.BusinessLogic {
           case "IntegratedSecurity": ServerInfo.IntegratedSecurity = bool.Parse(value); break;
           case "UserName": ServerInfo.UserName = value; break;
           case "Password": ServerInfo.Password = value; break;
+          case "ProtectedPassword":
+            ServerInfo.Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser));
+            break;
           case "Database": DatabaseName = value; break;
           case "Table": Tables.Add(value); break;
           case "TablesMode": TablesMode = (TablesScriptMode)Enum.Parse(typeof(TablesScriptMode), value); break;
@@ -38,7 +44,7 @@ namespace SqlScripter.BusinessLogic {
         "Server=" + ServerInfo.Server,
         "IntegratedSecurity=" + ServerInfo.IntegratedSecurity,
         "UserName=" + ServerInfo.UserName,
-        "Password=" + ServerInfo.Password,
+        "ProtectedPassword=" + Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(ServerInfo.Password ?? ""), null, DataProtectionScope.CurrentUser)),
         "Database=" + DatabaseName,
         "TablesMode=" + TablesMode,
         "OutputPath=" + OutputPath,
