@@ -623,12 +623,12 @@ GO
                     NOT o1.[name] = N'sp_upgraddiagrams' AND (");
 
                 bool whereContentAdded = false;
-                if (((int) structureActionType & 4) > 0)
+                if ((structureActionType & DatabaseStructureActionType.Functions) > 0)
                 {
                     scriptExecSql.Append(@"o1.[type] = 'TF' OR o1.[type] = 'FN' OR o1.[type] = 'IF'");
                     whereContentAdded = true;
                 }
-                if (((int) structureActionType & 64) > 0)
+                if ((structureActionType & DatabaseStructureActionType.StoredProcedures) > 0)
                 {
                     if(whereContentAdded)
                     {
@@ -637,7 +637,7 @@ GO
                     scriptExecSql.Append(@"o1.[type] = 'P'");
                     whereContentAdded = true;
                 }
-                if (((int) structureActionType & 2) > 0)
+                if ((structureActionType & DatabaseStructureActionType.Triggers) > 0)
                 {
                     if (whereContentAdded)
                     {
@@ -656,7 +656,7 @@ GO
                     }
                     whereContentAdded = true;
                 }
-                if (((int) structureActionType & 4096) > 0)
+                if ((structureActionType & DatabaseStructureActionType.Views) > 0)
                 {
                     if(whereContentAdded)
                     {
