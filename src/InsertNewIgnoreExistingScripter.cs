@@ -19,8 +19,8 @@ namespace SqlScripDBLogic
         public InsertNewIgnoreExistingScripter(Stream stream, SQLTable table, string connectionString)
             : base(stream, table, connectionString)
         {
-            BeginScripting += new ScriptingEventHandler(this.InsertNewUpdateExistingScripter_BeginScripting);
-            EndScripting += new ScriptingEventHandler(this.InsertNewUpdateExistingScripter_EndScripting);
+            BeginScripting += new ScriptingEventHandler(this.InsertNewIgnoreExistingScripter_BeginScripting);
+            EndScripting += new ScriptingEventHandler(this.InsertNewIgnoreExistingScripter_EndScripting);
         }
 
         /// <summary>
@@ -117,12 +117,12 @@ END
             SeparateStream separateStream = sender as SeparateStream;
             if (separateStream != null && Table.HasIdentity)
             {
-                StreamWriter swm = new StreamWriter(separateStream.BaseStream) { AutoFlush = true };
-                swm.Write("SET IDENTITY_INSERT {0} OFF\r\nGO\r\n", Table.FullName);
+                StreamWriter sw = new StreamWriter(separateStream.BaseStream) { AutoFlush = true };
+                sw.Write("SET IDENTITY_INSERT {0} OFF\r\nGO\r\n", Table.FullName);
             }
         }
 
-        private void InsertNewUpdateExistingScripter_EndScripting(object sender, ScriptingEventArgs e)
+        private void InsertNewIgnoreExistingScripter_EndScripting(object sender, ScriptingEventArgs e)
         {
             if (Table.HasIdentity)
             {
@@ -130,7 +130,7 @@ END
             }
         }
 
-        private void InsertNewUpdateExistingScripter_BeginScripting(object sender, ScriptingEventArgs e)
+        private void InsertNewIgnoreExistingScripter_BeginScripting(object sender, ScriptingEventArgs e)
         {
             if (Table.HasIdentity)
             {

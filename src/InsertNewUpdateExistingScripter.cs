@@ -131,8 +131,8 @@ SELECT {1}
             SeparateStream separateStream = sender as SeparateStream;
             if (separateStream != null && Table.HasIdentity)
             {
-                StreamWriter swm = new StreamWriter(separateStream.BaseStream) { AutoFlush = true };
-                swm.Write("SET IDENTITY_INSERT {0} OFF\r\nGO\r\n", Table.FullName);
+                StreamWriter sw = new StreamWriter(separateStream.BaseStream) { AutoFlush = true };
+                sw.Write("SET IDENTITY_INSERT {0} OFF\r\nGO\r\n", Table.FullName);
             }
         }
 
