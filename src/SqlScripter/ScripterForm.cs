@@ -17,7 +17,7 @@ namespace SqlScripter {
 
     public ScripterForm() {
       InitializeComponent();
-      InitializeComponent2();
+      InitializeAppTitle();
     }
 
     public AppSettingsParser Settings { get; set; }
@@ -125,7 +125,7 @@ namespace SqlScripter {
 
     #region Events
 
-    private void InitializeComponent2() {
+    private void InitializeAppTitle() {
       AppTitle = ((AssemblyTitleAttribute)
                               Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), true)[0]).
                               Title;
@@ -226,7 +226,7 @@ namespace SqlScripter {
       Process.Start("http://vendor.example/");
     }
 
-    private void uxCBDatabases_SelectedIndexChanged(object sender, EventArgs e) {
+    private void DatabaseSelectionChanged(object sender, EventArgs e) {
       if (dbListBox.SelectedItem != null)
         SelectedDatabase = dbListBox.SelectedItem.ToString();
 
@@ -320,7 +320,7 @@ namespace SqlScripter {
       if (!dbFound) {
         dbListBox.SelectedIndex = -1;
         SelectedDatabase = string.Empty;
-        uxCBDatabases_SelectedIndexChanged(dbListBox, EventArgs.Empty);
+        DatabaseSelectionChanged(dbListBox, EventArgs.Empty);
       }
     }
 
@@ -436,7 +436,7 @@ namespace SqlScripter {
     #endregion #Logic
 
     private void dbListBox_SelectedIndexChanged(object sender, EventArgs e) {
-      uxCBDatabases_SelectedIndexChanged(sender, e);
+      DatabaseSelectionChanged(sender, e);
     }
 
     #endregion
