@@ -309,8 +309,7 @@ namespace SqlScripter {
       bool dbFound = false;
       if (!string.IsNullOrEmpty(SelectedDatabase)) {
         for (int i = 0; i < dbListBox.Items.Count; i++) {
-          object obj = dbListBox.Items[i];
-          if (SelectedDatabase == obj.ToString()) {
+          if (SelectedDatabase == dbListBox.Items[i].ToString()) {
             dbListBox.SelectedIndex = i;
             dbFound = true;
           }
@@ -449,10 +448,8 @@ namespace SqlScripter {
           try {
             Thread.CurrentThread.Priority = ThreadPriority.Lowest;
 
-            String myUserId = GetUserId();
             var advertisementService = new AdvertisementService();
-            AdvertInfo info = advertisementService.GetAdvertInfo(myUserId, "Sql2Excel");
-            args.Result = info;
+            args.Result = advertisementService.GetAdvertInfo(GetUserId(), "Sql2Excel");
           }
           catch (Exception) {
             args.Result = null;
@@ -484,8 +481,7 @@ namespace SqlScripter {
 
           advLinkLabel.Tag = info.LinkTo;
 
-          var linkArea = new LinkArea(info.LinkAreaStart, info.LinkAreaLength);
-          advLinkLabel.LinkArea = linkArea;
+          advLinkLabel.LinkArea = new LinkArea(info.LinkAreaStart, info.LinkAreaLength);
         }
         finally
         {
