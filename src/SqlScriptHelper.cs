@@ -711,8 +711,7 @@ GO
                                         for (int innerIndex = outterIndex + 1; innerIndex < execEntities.Count; innerIndex++)
                                         {
                                             var innerEntity = execEntities[innerIndex];
-                                            if (dependsObject.Trim().ToLower() == string.Format("[{0}].[{1}]",
-                                                innerEntity.SchemaName, innerEntity.Name).ToLower() &&
+                                            if (IsNamed(dependsObject, innerEntity) &&
                                                 !DependsOn(innerEntity, execEntity, execEntities, new List<SQLExecEntity>()))
                                             {
                                                 needSwapping = true;
@@ -752,12 +751,19 @@ GO
             visited.Add(entity);
             foreach (var dependsObject in entity.DependsOnObjects)
             {
-                var dependency = entities.Find(e => dependsObject.Trim().ToLower() ==
-                    string.Format("[{0}].[{1}]", e.SchemaName, e.Name).ToLower());
+                var dependency = entities.Find(e => IsNamed(dependsObject, e));
                 if (dependency == other || (dependency != null && DependsOn(dependency, other, entities, visited)))
                     return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Tells whether a name that sp_MSdependencies gives is the entity's.
+        /// </summary>
+        private static bool IsNamed(string dependsObject, SQLExecEntity entity)
+        {
+            return dependsObject.Trim().ToLower() == string.Format("[{0}].[{1}]", entity.SchemaName, entity.Name).ToLower();
         }
 
         public void ScriptDatabaseExecEntities(Stream stream, List<SQLTable> tables)
